@@ -1,0 +1,151 @@
+using System;
+using System.IO;
+
+namespace FileOrganizer
+{
+	class Program
+	{
+		static void Main(string[] args)
+		{
+			Console.WriteLine("Go ahead and enter the file directory that you wish to clean!");
+			string path = Console.ReadLine();
+			// An invalid or missing path throws here; nothing catches it.
+			string[] filePaths = Directory.GetFiles(@path);
+			string workingfilepath = "";
+			string fileExtension = path;
+			string fileExtension2 = path;
+			string filePathDir = path;
+			string filePathDir2 = path;
+			int FilePathLength = 0;
+			int FilesMovedCounterNum = 0;
+			int FilesMovedMax = 0;
+			string[] filePathsMovingToBig = new string[filePaths.Length+1];
+			string[] filePathsMovingToSmall = new string[filePaths.Length+1];
+			string checkCurrentExtension = "";
+			string currentWorkingExtension = "";
+
+			string[] specifickyExtensions = new string[20];
+
+			int ArrayNumForLarge = 0;
+			int ArrayNumForSmall = 0;
+			int ArrayNumForTemp = 0;
+			int TempExtensionCounter = 0;
+
+			FilesMovedMax = filePaths.Length;
+			Console.WriteLine(FilesMovedCounterNum.ToString() + "/" + FilesMovedMax.ToString());
+			Console.ReadLine();
+			if (filePaths.Length == 0)
+			{
+				// A two-entry array of empty strings is the stop marker the loop condition tests;
+				// an empty directory would otherwise make filePaths[0] throw.
+				filePaths = new string[] { "", "" };
+			}
+			// A pass handles one extension: the first seen becomes current, matching paths go to
+			// the Big array, the rest to Small; the folder is re-listed after each pass until
+			// empty.
+			while (filePaths[0] != "")
+			{
+				foreach (string files in filePaths)
+				{
+					//go through all files enumerating through to find all there different extensions
+					FilePathLength = files.Length;
+					checkCurrentExtension = "";
+					checkCurrentExtension = Path.GetExtension(@files);
+					if (currentWorkingExtension == "")
+					{
+						currentWorkingExtension = checkCurrentExtension;
+					}
+					if (currentWorkingExtension == checkCurrentExtension)
+					{
+
+						filePathsMovingToBig[ArrayNumForLarge] = files;
+						ArrayNumForLarge++;
+
+					}
+					if (currentWorkingExtension != checkCurrentExtension)
+					{
+						filePathsMovingToSmall[ArrayNumForSmall] = files;
+						ArrayNumForSmall++;
+					}
+				}
+
+				// For a ".txt" extension the target subfolder is "<path>\.txtFile".
+				filePathDir = filePathDir2 + "\\" + currentWorkingExtension + "File";
+				if (!File.Exists(@filePathDir))
+				{
+					Directory.CreateDirectory(@filePathDir);
+				}
+				for (int i = 0; i < filePaths.Length; i++)
+				{
+					filePaths[i] = filePathsMovingToSmall[i];
+				}
+
+					for (int indexToKnow = 0; indexToKnow < filePathsMovingToBig.Length-1; indexToKnow++)
+					{
+						fileExtension2 = fileExtension + "\\" + filePathsMovingToBig[indexToKnow];
+
+						if (filePathsMovingToBig[indexToKnow] != "")
+						{
+							try
+							{
+								string newFilePathWO = "";
+								// Keeps only the text after the last backslash, so newFilePathWO
+								// ends up as the bare file name.
+								foreach (char letter in filePathsMovingToBig[indexToKnow])
+								{
+
+									if (letter != '\\')
+									{
+										newFilePathWO = newFilePathWO + letter;
+									}
+									if (letter == '\\')
+									{
+										newFilePathWO = null;
+									}
+								}
+								filePathDir = filePathDir + "\\" + newFilePathWO;
+								File.Move(filePathsMovingToBig[indexToKnow], filePathDir);
+								FilesMovedCounterNum++;
+								Console.Clear();
+								Console.WriteLine(FilesMovedCounterNum.ToString() + "/" + FilesMovedMax.ToString());
+								// The target is rebuilt after each move because the file name was
+								// appended to filePathDir just above.
+								filePathDir = filePathDir2 + "\\" + currentWorkingExtension + "File";
+								filePathsMovingToBig[indexToKnow] = null;
+							}
+							catch
+							{
+								// A failed move is skipped; the file stays in place and is picked
+								// up again on the next listing.
+								filePathDir = filePathDir2 + "\\" + currentWorkingExtension + "File";
+							}
+						}
+					}
+
+				for (int j = 0; j < filePaths.Length-1; j++)
+				{
+					filePaths[j] = null;
+				}
+				for (int j = 0; j < filePathsMovingToSmall.Length-1; j++)
+				{
+					filePathsMovingToSmall[j] = null;
+				}
+
+				filePaths = Directory.GetFiles(path);
+
+				currentWorkingExtension = "";
+				checkCurrentExtension = "";
+				ArrayNumForSmall = 0;
+				ArrayNumForLarge = 0;
+
+				if (filePaths.Length == 0)
+				{
+					filePaths = new string[] { "", "" };
+				}
+			}
+
+			Console.WriteLine("All files moved!");
+			Console.ReadLine();
+		}
+	}
+}

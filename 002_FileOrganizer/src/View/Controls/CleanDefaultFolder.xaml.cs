@@ -1,0 +1,15 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace FileOrganizer.View.Controls {
+    // TUT: user control with code behind
+    public partial class CleanDefaultFolder : UserControl {
+        /// <summary>
+        /// This only loads the XAML. Bindings use the inherited DataContext unless the XAML sets
+        /// one.
+        /// </summary>
+        public CleanDefaultFolder() {
+            this.InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace FileOrganizer.View.Views {
+    public partial class MainView : UserControl {
+        /// <summary>
+        /// No DataContext is set here; bindings inherit the parent's unless the XAML sets one.
+        /// </summary>
+        public MainView() {
+            this.InitializeComponent();
+        }
+    }
+}
