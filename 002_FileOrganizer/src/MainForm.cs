@@ -138,6 +138,12 @@ namespace FileOrganizer
             public ScanResult Plan;
         }
 
+        [STAThread]
+        private static void Main()
+        {
+            Application.Run(new MainForm());
+        }
+
         /// <summary>
         /// BuildLayout runs before the clear handlers are wired, so the default values it sets on
         /// the option controls do not trigger ClearPreview.
