@@ -1420,10 +1420,10 @@ namespace FileOrganizer
             {
                 targetFull = targetFolder;
             }
-            // Trimming then appending one backslash means a target with or without a trailing
+            // Trimming then appending one separator means a target with or without a trailing
             // slash gives the same prefix. It also keeps "D:\정리됨2\x" from matching the target
             // "D:\정리됨".
-            string prefix = targetFull.TrimEnd('\\') + "\\";
+            string prefix = targetFull.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             if (fullPath.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
             {
                 return fullPath.Substring(prefix.Length);

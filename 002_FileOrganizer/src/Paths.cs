@@ -20,13 +20,13 @@ namespace FileOrganizer {
             string full = Path.GetFullPath(path);
             string root = Path.GetPathRoot(full);
             string rest = full.Substring(root.Length);
-            foreach (string part in rest.Split('\\')) {
+            foreach (string part in rest.Split(Path.DirectorySeparatorChar)) {
                 if (part.EndsWith(".") || part.EndsWith(" ") || part.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || IsReserved(part))
                     throw new ArgumentException("사용할 수 없는 경로 이름입니다.");
             }
             // A drive root such as C:\ stays intact, but elsewhere the trailing separator goes, so
             // C:\Data\ becomes C:\Data and later bucket keys compare equal.
-            return full.Length == root.Length ? full : full.TrimEnd('\\');
+            return full.Length == root.Length ? full : full.TrimEnd(Path.DirectorySeparatorChar);
         }
 
         internal static bool IsReserved(string name) {
@@ -46,7 +46,7 @@ namespace FileOrganizer {
 
         internal static bool Within(string path, string folder) {
             // The appended separator keeps C:\Data2 from counting as inside C:\Data.
-            return Comparer.Equals(path, folder) || path.StartsWith(folder.TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase);
+            return Comparer.Equals(path, folder) || path.StartsWith(folder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
 
         internal static bool SameDrive(string a, string b) {

@@ -70,7 +70,7 @@ namespace FileOrganizer
 				}
 
 				// For a ".txt" extension the target subfolder is "<path>\.txtFile".
-				filePathDir = filePathDir2 + "\\" + currentWorkingExtension + "File";
+				filePathDir = filePathDir2 + Path.DirectorySeparatorChar + currentWorkingExtension + "File";
 				if (!File.Exists(@filePathDir))
 				{
 					Directory.CreateDirectory(@filePathDir);
@@ -89,35 +89,35 @@ namespace FileOrganizer
 							try
 							{
 								string newFilePathWO = "";
-								// Keeps only the text after the last backslash, so newFilePathWO
+								// Keeps only the text after the last separator, so newFilePathWO
 								// ends up as the bare file name.
 								foreach (char letter in filePathsMovingToBig[indexToKnow])
 								{
 
-									if (letter != '\\')
+									if (letter != Path.DirectorySeparatorChar)
 									{
 										newFilePathWO = newFilePathWO + letter;
 									}
-									if (letter == '\\')
+									if (letter == Path.DirectorySeparatorChar)
 									{
 										newFilePathWO = null;
 									}
 								}
-								filePathDir = filePathDir + "\\" + newFilePathWO;
+								filePathDir = filePathDir + Path.DirectorySeparatorChar + newFilePathWO;
 								File.Move(filePathsMovingToBig[indexToKnow], filePathDir);
 								FilesMovedCounterNum++;
 								Console.Clear();
 								Console.WriteLine(FilesMovedCounterNum.ToString() + "/" + FilesMovedMax.ToString());
 								// The target is rebuilt after each move because the file name was
 								// appended to filePathDir just above.
-								filePathDir = filePathDir2 + "\\" + currentWorkingExtension + "File";
+								filePathDir = filePathDir2 + Path.DirectorySeparatorChar + currentWorkingExtension + "File";
 								filePathsMovingToBig[indexToKnow] = null;
 							}
 							catch
 							{
 								// A failed move is skipped; the file stays in place and is picked
 								// up again on the next listing.
-								filePathDir = filePathDir2 + "\\" + currentWorkingExtension + "File";
+								filePathDir = filePathDir2 + Path.DirectorySeparatorChar + currentWorkingExtension + "File";
 							}
 						}
 					}

@@ -132,12 +132,12 @@ public static class Scanner {
     }
 
     /// <summary>
-    /// Every backslash-separated segment is checked, so any ancestor named bin or _정리기록 excludes
+    /// Every separator-delimited segment is checked, so any ancestor named bin or _정리기록 excludes
     /// everything below it; "...\bin\sub" gives "도구 폴더".
     /// </summary>
     static string ExcludedFolder(string folder) {
         // 검토 시점에 거르도록 도구·기록 폴더 위치도 여기서 드러낸다.
-        foreach (string part in folder.Split('\\')) {
+        foreach (string part in folder.Split(Path.DirectorySeparatorChar)) {
             if (Tools.Contains(part)) return "도구 폴더";
             if (Paths.Comparer.Equals(part, "_정리기록")) return "정리 기록 폴더";
         }
