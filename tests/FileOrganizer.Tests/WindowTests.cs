@@ -42,7 +42,7 @@ namespace FileOrganizer.Tests
             Assert.NotNull(seen);
         }
 
-        static MainForm Open(Sandbox box, string source)
+        static MainForm Open(string source)
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var form = new MainForm();
@@ -55,7 +55,7 @@ namespace FileOrganizer.Tests
         public void WindowOpensAndFillsTheTargetUntilTypedByHand()
         {
             using (var box = new Sandbox())
-            using (MainForm form = Open(box, Path.Combine(box.Root, "a")))
+            using (MainForm form = Open(Path.Combine(box.Root, "a")))
             {
                 Assert.True(form.Visible);
                 TextBox source = Field<TextBox>(form, "sourceBox"), target = Field<TextBox>(form, "targetBox");
@@ -76,7 +76,7 @@ namespace FileOrganizer.Tests
                 box.File("src/수업_지도안.hwp");
                 box.File("src/~$임시.docx");
                 box.File("data/categories.txt", "수업=수업\n잘못된 줄\n");
-                using (MainForm form = Open(box, Path.Combine(box.Root, "src")))
+                using (MainForm form = Open(Path.Combine(box.Root, "src")))
                 {
                     Field<Button>(form, "previewButton").PerformClick();
                     Pump(() => !Field<bool>(form, "busy"));
@@ -100,7 +100,7 @@ namespace FileOrganizer.Tests
         public void ClosingIsRefusedWhileATaskRuns()
         {
             using (var box = new Sandbox())
-            using (MainForm form = Open(box, ""))
+            using (MainForm form = Open(""))
             {
                 typeof(MainForm).GetField("busy", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, true);
                 WhileModal(form, form.Close, message => { });
