@@ -105,7 +105,7 @@ namespace FileOrganizer
         private readonly DataGridViewTextBoxColumn colYear = new DataGridViewTextBoxColumn();
         /// <summary>
         /// Drop-down column whose Items are rebuilt by SyncCategoryChoices before rows are filled
-        /// or refreshed.
+        /// or refreshed outside a cell edit.
         /// </summary>
         private readonly DataGridViewComboBoxColumn colCategory = new DataGridViewComboBoxColumn();
         private readonly DataGridViewTextBoxColumn colGroup = new DataGridViewTextBoxColumn();
@@ -638,6 +638,7 @@ namespace FileOrganizer
             warningsLink.LinkClicked += this.WarningsLinkClicked;
             grid.CurrentCellDirtyStateChanged += this.GridCurrentCellDirtyStateChanged;
             grid.CellValueChanged += this.GridCellValueChanged;
+            grid.EditingControlShowing += this.GridEditingControlShowing;
             FormClosing += this.MainFormClosing;
         }
 
@@ -1254,7 +1255,12 @@ namespace FileOrganizer
             {
                 return;
             }
-            SyncCategoryChoices();
+            // Not while a cell is edited: the choices are unchanged then, and Mono's open combo
+            // throws when its column's items are rebuilt under it.
+            if (!grid.IsCurrentCellInEditMode)
+            {
+                SyncCategoryChoices();
+            }
             // The scroll position is remembered so that recomputing after an edit does not jump
             // the view back to the top.
             int firstDisplayed = grid.FirstDisplayedScrollingRowIndex;
@@ -1720,6 +1726,29 @@ namespace FileOrganizer
             // when editing of the cell ends.
             if (grid.IsCurrentCellDirty
                 && (grid.CurrentCell is DataGridViewCheckBoxCell || grid.CurrentCell is DataGridViewComboBoxCell))
+            {
+                grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            }
+        }
+
+        /// <summary>
+        /// Mono raises no CurrentCellDirtyStateChanged, so a pick in the category drop-down is also
+        /// committed when the drop-down reports it. The combo is reused, hence the -= first.
+        /// </summary>
+        private void GridEditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
+        {
+            ComboBox combo = e.Control as ComboBox;
+            if (combo != null)
+            {
+                combo.SelectionChangeCommitted -= this.GridCategoryPicked;
+                combo.SelectionChangeCommitted += this.GridCategoryPicked;
+            }
+        }
+
+        /// <summary>Commits a pick the dirty-state handler has not committed already.</summary>
+        private void GridCategoryPicked(object sender, EventArgs e)
+        {
+            if (!updatingGrid && !busy && !Equals(grid.CurrentCell.Value, ((ComboBox)sender).SelectedItem))
             {
                 grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
             }

@@ -97,6 +97,40 @@ namespace FileOrganizer.Tests
         }
 
         [Fact]
+        public void PickingACategoryInTheGridMovesTheRowAtOnce()
+        {
+            using (var box = new Sandbox())
+            {
+                box.File("src/song.mp3");
+                box.File("src/memo.txt");
+                box.File("src/수업_지도안.hwp");
+                using (MainForm form = Open(Path.Combine(box.Root, "src")))
+                {
+                    Field<Button>(form, "previewButton").PerformClick();
+                    Pump(() => !Field<bool>(form, "busy"));
+
+                    DataGridView grid = Field<DataGridView>(form, "grid");
+                    DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[1].Value == "song.mp3");
+                    Form errorBox = null;
+                    using (var closer = new System.Windows.Forms.Timer { Interval = 200 })
+                    {
+                        closer.Tick += delegate { errorBox = errorBox ?? Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form); errorBox?.Close(); };
+                        closer.Start();
+                        grid.CurrentCell = row.Cells[4];
+                        grid.BeginEdit(false);
+                        var combo = (ComboBox)grid.EditingControl;
+                        combo.SelectedItem = "기타";
+                        typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(combo, new object[] { EventArgs.Empty });
+                        Assert.Equal(Path.Combine("2019", "기타", "song.mp3"), row.Cells[7].Value);
+                        Assert.Equal("수정한 날짜 / 직접 바꿈", row.Cells[6].Value);
+                        grid.EndEdit();
+                    }
+                    Assert.Null(errorBox);
+                }
+            }
+        }
+
+        [Fact]
         public void ClosingIsRefusedWhileATaskRuns()
         {
             using (var box = new Sandbox())
