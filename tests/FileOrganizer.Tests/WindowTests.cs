@@ -23,7 +23,11 @@ namespace FileOrganizer.Tests
         }
 
         /// <summary>Runs an action that opens a modal window, hands that window to inspect, then closes it.</summary>
-        static void WhileModal(MainForm form, Action open, Action<Form> inspect)
+        static void WhileModal(MainForm form, Action open, Action<Form> inspect) =>
+            Assert.NotNull(CloseOtherWindow(form, open, inspect));
+
+        /// <summary>Runs an action; the first other window it opens is handed to inspect, closed and returned.</summary>
+        static Form CloseOtherWindow(MainForm form, Action open, Action<Form> inspect)
         {
             Form seen = null;
             using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
@@ -39,7 +43,7 @@ namespace FileOrganizer.Tests
                 timer.Start();
                 open();
             }
-            Assert.NotNull(seen);
+            return seen;
         }
 
         static MainForm Open(string source)
@@ -111,11 +115,8 @@ namespace FileOrganizer.Tests
 
                     DataGridView grid = Field<DataGridView>(form, "grid");
                     DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[1].Value == "song.mp3");
-                    Form errorBox = null;
-                    using (var closer = new System.Windows.Forms.Timer { Interval = 200 })
+                    Form errorBox = CloseOtherWindow(form, () =>
                     {
-                        closer.Tick += delegate { errorBox = errorBox ?? Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form); errorBox?.Close(); };
-                        closer.Start();
                         grid.CurrentCell = row.Cells[4];
                         grid.BeginEdit(false);
                         var combo = (ComboBox)grid.EditingControl;
@@ -124,7 +125,7 @@ namespace FileOrganizer.Tests
                         Assert.Equal(Path.Combine("2019", "기타", "song.mp3"), row.Cells[7].Value);
                         Assert.Equal("수정한 날짜 / 직접 바꿈", row.Cells[6].Value);
                         grid.EndEdit();
-                    }
+                    }, delegate { });
                     Assert.Null(errorBox);
                 }
             }
