@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace FileOrganizer
@@ -22,7 +23,9 @@ namespace FileOrganizer
 			string[] filePathsMovingToBig = new string[filePaths.Length+1];
 			string[] filePathsMovingToSmall = new string[filePaths.Length+1];
 			string checkCurrentExtension = "";
-			string currentWorkingExtension = "";
+			// null until a pass takes its first file, so "" (no extension) is an extension too.
+			string currentWorkingExtension = null;
+			List<string> failedPaths = new List<string>();
 
 			string[] specifickyExtensions = new string[20];
 
@@ -51,7 +54,7 @@ namespace FileOrganizer
 					FilePathLength = files.Length;
 					checkCurrentExtension = "";
 					checkCurrentExtension = Path.GetExtension(@files);
-					if (currentWorkingExtension == "")
+					if (currentWorkingExtension == null)
 					{
 						currentWorkingExtension = checkCurrentExtension;
 					}
@@ -84,7 +87,7 @@ namespace FileOrganizer
 					{
 						fileExtension2 = fileExtension + "\\" + filePathsMovingToBig[indexToKnow];
 
-						if (filePathsMovingToBig[indexToKnow] != "")
+						if (!string.IsNullOrEmpty(filePathsMovingToBig[indexToKnow]))
 						{
 							try
 							{
@@ -115,9 +118,11 @@ namespace FileOrganizer
 							}
 							catch
 							{
-								// A failed move is skipped; the file stays in place and is picked
-								// up again on the next listing.
+								// A failed move is skipped; the file stays in place, is left out of
+								// the next listings and is named at the end.
 								filePathDir = filePathDir2 + Path.DirectorySeparatorChar + currentWorkingExtension + "File";
+								failedPaths.Add(filePathsMovingToBig[indexToKnow]);
+								filePathsMovingToBig[indexToKnow] = null;
 							}
 						}
 					}
@@ -131,9 +136,9 @@ namespace FileOrganizer
 					filePathsMovingToSmall[j] = null;
 				}
 
-				filePaths = Directory.GetFiles(path);
+				filePaths = Array.FindAll(Directory.GetFiles(path), file => !failedPaths.Contains(file));
 
-				currentWorkingExtension = "";
+				currentWorkingExtension = null;
 				checkCurrentExtension = "";
 				ArrayNumForSmall = 0;
 				ArrayNumForLarge = 0;
@@ -144,7 +149,7 @@ namespace FileOrganizer
 				}
 			}
 
-			Console.WriteLine("All files moved!");
+			Console.WriteLine(failedPaths.Count == 0 ? "All files moved!" : "Could not move: " + string.Join(", ", failedPaths));
 			Console.ReadLine();
 		}
 	}

@@ -178,6 +178,23 @@ namespace FileOrganizer.Tests
             }
         }
 
+        static string RunConsoleOrganizer(string folder)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConsoleOrganizer.exe") + "\"")
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+            };
+            using (Process process = Process.Start(start))
+            {
+                process.StandardInput.Write(folder + "\n\n\n");
+                process.StandardInput.Close();
+                bool exited = process.WaitForExit(30000);
+                if (!exited) process.Kill();
+                Assert.True(exited, "the organizer did not finish");
+                return process.StandardOutput.ReadToEnd();
+            }
+        }
+
         [Fact]
         public void ConsoleOrganizerSortsFilesIntoExtensionFolders()
         {
@@ -187,23 +204,25 @@ namespace FileOrganizer.Tests
                 box.File("console/a.txt");
                 box.File("console/b.txt");
                 box.File("console/c.pdf");
-                var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConsoleOrganizer.exe") + "\"")
-                {
-                    UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
-                };
-                using (Process process = Process.Start(start))
-                {
-                    process.StandardInput.Write(folder + "\n\n\n");
-                    process.StandardInput.Close();
-                    bool exited = process.WaitForExit(30000);
-                    if (!exited) process.Kill();
-                    Assert.True(exited, "the organizer did not finish");
-                    Assert.Contains("All files moved!", process.StandardOutput.ReadToEnd());
-                }
+                Assert.Contains("All files moved!", RunConsoleOrganizer(folder));
                 Assert.True(File.Exists(Path.Combine(folder, ".txtFile", "a.txt")));
                 Assert.True(File.Exists(Path.Combine(folder, ".txtFile", "b.txt")));
                 Assert.True(File.Exists(Path.Combine(folder, ".pdfFile", "c.pdf")));
                 Assert.Empty(Directory.GetFiles(folder));
+
+                // A file that can't be moved (its name is taken in .txtFile) stays, is named and
+                // ends the run; files without an extension get their own folder.
+                string blocked = box.Dir("blocked");
+                string kept = box.File("blocked/.txtFile/a.txt", "kept");
+                foreach (string name in new[] { "a.txt", "b.txt", "c.md", "d.pdf", "noext1", "noext2" })
+                    box.File("blocked/" + name);
+                Assert.Contains("Could not move: " + Path.Combine(blocked, "a.txt"), RunConsoleOrganizer(blocked));
+                Assert.Equal(new[] { Path.Combine(blocked, "a.txt") }, Directory.GetFiles(blocked));
+                Assert.Equal("kept", File.ReadAllText(kept));
+                Assert.True(File.Exists(Path.Combine(blocked, ".txtFile", "b.txt")));
+                Assert.Equal(new[] { "c.md" }, Directory.GetFiles(Path.Combine(blocked, ".mdFile")).Select(Path.GetFileName));
+                Assert.Equal(new[] { "d.pdf" }, Directory.GetFiles(Path.Combine(blocked, ".pdfFile")).Select(Path.GetFileName));
+                Assert.Equal(new[] { "noext1", "noext2" }, Directory.GetFiles(Path.Combine(blocked, "File")).Select(Path.GetFileName).OrderBy(n => n));
             }
         }
     }
