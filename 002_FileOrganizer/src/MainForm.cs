@@ -830,9 +830,11 @@ namespace FileOrganizer
             try
             {
                 // Reloads first so the folder opened is the FolderPath of fresh settings, and the
-                // warnings link is updated as a side effect.
+                // warnings link is updated as a side effect; a preview built from the old settings
+                // is cleared with them.
                 Settings refreshed = Settings.Load();
                 activeSettings = refreshed;
+                ClearPreview();
                 UpdateWarningsLink(refreshed);
                 Process.Start("explorer.exe", "\"" + refreshed.FolderPath + "\"");
             }
@@ -868,9 +870,11 @@ namespace FileOrganizer
         {
             try
             {
-                // Re-read first so the UI reflects the rule files' current state.
+                // Re-read first so the UI reflects the rule files' current state; a preview built
+                // from the old settings is cleared with them.
                 Settings prepared = Settings.Load();
                 activeSettings = prepared;
+                ClearPreview();
                 UpdateWarningsLink(prepared);
                 string path = Path.Combine(prepared.FolderPath, fileName);
                 // Notepad runs on its own and is not waited on, so saved edits reach a plan only
@@ -1677,9 +1681,11 @@ namespace FileOrganizer
             }
             catch (Exception ex)
             {
-                // Shows the error; the finally block below still disposes the source and clears
-                // busy.
+                // Shows the error; some files may already have moved back, so the preview is
+                // cleared as after a failed run. The finally block below still disposes the source
+                // and clears busy.
                 activeCts = null;
+                ClearPreview();
                 MessageBox.Show(this, ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally

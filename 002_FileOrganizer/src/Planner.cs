@@ -18,7 +18,7 @@ namespace FileOrganizer {
         /// A file date with an earlier year counts as missing, and the file goes under the
         /// unknown-year label.
         /// </summary>
-        internal const int MinTrustedYear = 1981;
+        internal const int MinTrustedYear = 1980;
         internal const string UnknownYearLabel = "날짜 모름";
         const string UnknownYearReason = "날짜 정보 없음 (1980-01-01 이전)";
         /// <summary>
