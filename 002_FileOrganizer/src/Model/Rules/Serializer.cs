@@ -35,15 +35,15 @@ namespace FileOrganizer.Model.Rules
                     filePath = settings.CustomSettingsPath;
                 }
 
-                var stream = File.OpenWrite(filePath);
-
                 var dm = CreateDataModel(m);
 
+                // Serialized in memory first, so a failure leaves the file as it was and unlocked.
                 var bf = new BinaryFormatter();
-                bf.Serialize(stream, dm);
-                stream.Flush();
-                stream.Close();
-                stream.Dispose();
+                using (var stream = new MemoryStream())
+                {
+                    bf.Serialize(stream, dm);
+                    File.WriteAllBytes(filePath, stream.ToArray());
+                }
             }
         }
 
@@ -80,11 +80,11 @@ namespace FileOrganizer.Model.Rules
                         //Load rules from file
                         var bf = new BinaryFormatter();
                         bf.Binder = new DeserializationBinder();
-                        var stream = File.Open(filePath, FileMode.Open);
-                        var dm = (SerializableRules)bf.Deserialize(stream);
-                        stream.Flush();
-                        stream.Close();
-                        stream.Dispose();
+                        SerializableRules dm;
+                        using (var stream = File.Open(filePath, FileMode.Open))
+                        {
+                            dm = (SerializableRules)bf.Deserialize(stream);
+                        }
 
                         m.Sources.Clear();
                         m.Rules.Clear();
@@ -209,12 +209,13 @@ namespace FileOrganizer.Model.Rules
                     {
                         //Load rules from file
                         var bf = new BinaryFormatter();
-                        var stream = File.Open(filePath, FileMode.Open);
-                        var dm = (SerializableRules)bf.Deserialize(stream);
-                        stream.Flush();
-                        stream.Close();
-                        stream.Dispose();
-                        
+                        bf.Binder = new DeserializationBinder();
+                        SerializableRules dm;
+                        using (var stream = File.Open(filePath, FileMode.Open))
+                        {
+                            dm = (SerializableRules)bf.Deserialize(stream);
+                        }
+
                         m.AddRule(dm.list[dm.list.Count - 1]);
                     }
                     else
@@ -224,9 +225,9 @@ namespace FileOrganizer.Model.Rules
                 }
                 catch (Exception e)
                 {
+                    // A rule that can't be read is not imported; the current rules stay.
                     AbstractApplication.Log?.Error(e);
-                    Thread.Sleep(5000);
-                    return Load(m, filePath);
+                    return false;
                 }
             }
             return true;
