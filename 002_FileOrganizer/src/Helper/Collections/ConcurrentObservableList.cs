@@ -3,13 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Runtime.Serialization;
 using System.Windows.Threading;
 
 namespace FileOrganizer.Helper.Collections
 {
     /// <summary>
     /// One lock guards the inner list. Changes are run on the owning dispatcher's thread so
-    /// CollectionChanged fires there. The dispatcher and lock are not serialized.
+    /// CollectionChanged fires there. The dispatcher and lock are not serialized; deserializing
+    /// makes them anew, as the constructor does.
     /// </summary>
     [Serializable]
     public class ConcurrentObservableList<T> : IList<T>, INotifyCollectionChanged
@@ -33,6 +35,13 @@ namespace FileOrganizer.Helper.Collections
         {
             this.dispatcher = dispatcher ?? Dispatcher.CurrentDispatcher;
             this.list = new List<T>();
+            this.sync = new object();
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            this.dispatcher = Dispatcher.CurrentDispatcher;
             this.sync = new object();
         }
 
@@ -102,12 +111,17 @@ namespace FileOrganizer.Helper.Collections
             }
             set
             {
-                lock (sync)
+                if (dispatcher.CheckAccess())
                 {
-                    // The setter raises no CollectionChanged event and does not switch to the
-                    // dispatcher thread.
-                    this.list[index] = value;
+                    lock (sync)
+                    {
+                        var old = this.list[index];
+                        this.list[index] = value;
+                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, old, index));
+                    }
                 }
+                else
+                    dispatcher.Invoke(new Action<int, T>((i, item) => this[i] = item), DispatcherPriority.Send, index, value);
             }
         }
 
@@ -173,7 +187,8 @@ namespace FileOrganizer.Helper.Collections
                 {
                     var index = this.list.IndexOf(item);
                     var result = this.list.Remove(item);
-                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+                    if (result)
+                        OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
                     return result;
                 }
             }
@@ -182,12 +197,13 @@ namespace FileOrganizer.Helper.Collections
         }
 
         /// <summary>
-        /// Only fetching the enumerator is locked, so iteration itself runs outside the lock.
+        /// Enumerates a copy taken under the lock, so changes made meanwhile by other threads do
+        /// not break the iteration.
         /// </summary>
         public IEnumerator<T> GetEnumerator()
         {
             lock (sync)
-                return this.list.GetEnumerator();
+                return new List<T>(this.list).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
