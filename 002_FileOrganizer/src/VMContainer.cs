@@ -172,10 +172,9 @@ namespace FileOrganizer
 				var existing = false;
 				foreach (var item in _notificationReceiver[token])
 				{
-					// Callbacks count as duplicates when their declaring type and method name
-					// match, regardless of target. A handler from a second instance of the same
-					// class is therefore skipped, and only the first one is kept.
-					if (item.Method.DeclaringType.FullName + "." + item.Method.Name == callback.Method.DeclaringType.FullName + "." + callback.Method.Name)
+					// Callbacks count as duplicates when their declaring type, method name and
+					// target match. A handler from a second instance of the same class is kept.
+					if (item.Method.DeclaringType.FullName + "." + item.Method.Name == callback.Method.DeclaringType.FullName + "." + callback.Method.Name && item.Target == callback.Target)
 					{
 						existing = true;
 					}

@@ -8,8 +8,9 @@ namespace FileOrganizer.Helper
     public static class ShortPath
     {
         /// <summary>
-        /// Returns false whenever GetFullPath throws. In the non-relative mode the root must hold
-        /// more than slashes, so "C:\a" passes and "\a" fails.
+        /// Returns false whenever GetFullPath throws. With relative paths allowed, any other path
+        /// passes. In the non-relative mode the root must hold more than slashes, so "C:\a" passes
+        /// and "\a" fails.
         /// </summary>
         public static bool IsValidPath(string path, bool allowRelativePaths = false)
         {
@@ -20,7 +21,7 @@ namespace FileOrganizer.Helper
                 Path.GetFullPath(path);
 
                 if (allowRelativePaths)
-                    flag = Path.IsPathRooted(path);
+                    flag = true;
                 else
                     flag = !String.IsNullOrEmpty(Path.GetPathRoot(path).Trim(new char[] { '\\', '/' }));
             }

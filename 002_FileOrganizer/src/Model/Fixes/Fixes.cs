@@ -53,10 +53,11 @@ namespace FileOrganizer.Model.Fixes
                 return;
             }
 
-            FixMiscCategory(vm);
-
             vm.Extensions.NewExtensions.Clear();
             vm.Extensions.IgnoredExtensions.Clear();
+
+            // After the clear, so the misc extensions it adds are offered.
+            FixMiscCategory(vm);
         }
 
         private static void FixMiscCategory(MainWindowViewModel vm)

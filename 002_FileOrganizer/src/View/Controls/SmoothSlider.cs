@@ -21,7 +21,7 @@ namespace FileOrganizer.View.Controls
                 nameof(TotalMediaLength),
                 typeof(TimeSpan),
                 typeof(SmoothSlider),
-                new PropertyMetadata(null));
+                new PropertyMetadata(TimeSpan.Zero));
 
         public SmoothSliderHelper sliderHelper;
 

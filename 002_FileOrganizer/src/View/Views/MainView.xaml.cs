@@ -7,6 +7,7 @@ namespace FileOrganizer.View.Views {
         /// No DataContext is set here; bindings inherit the parent's unless the XAML sets one.
         /// </summary>
         public MainView() {
+            // Builds the view from its XAML; named elements are unset beforehand.
             this.InitializeComponent();
         }
     }

@@ -7,6 +7,7 @@ namespace FileOrganizer.View.Views {
         /// This only loads the XAML. The DataContext is inherited unless the XAML sets one.
         /// </summary>
         public SettingsView() {
+            // Builds the view from its XAML; named elements are unset beforehand.
             this.InitializeComponent();
         }
     }

@@ -69,7 +69,7 @@ namespace FileOrganizer.ViewModel.ViewModels
         /// <summary>
         /// Folder holds a folder name or a message, not a full path.
         /// </summary>
-        public bool CanOpenTargetFolder => new DirectoryInfo(Folder).Exists;
+        public bool CanOpenTargetFolder => !string.IsNullOrWhiteSpace(Path) && Directory.Exists(System.IO.Path.GetDirectoryName(Path));
         public string Folder
         {
             get

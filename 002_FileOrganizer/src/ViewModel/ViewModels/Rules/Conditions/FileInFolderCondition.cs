@@ -89,8 +89,9 @@ namespace FileOrganizer.ViewModel.ViewModels.Rules.Conditions
             {
                 // A separator is added on both sides so that "C:\Data" does not match
                 // "C:\Database\x.txt". Example: the condition becomes "c:\data\". "C:\Data\a.txt\"
-                // contains it, but "C:\Database\a.txt\" does not.
-                var currentPath = ConditionString.ToLowerInvariant() + "\\";
+                // contains it, but "C:\Database\a.txt\" does not. A trailing separator, as in
+                // "C:\", is not doubled.
+                var currentPath = ConditionString.TrimEnd('\\').ToLowerInvariant() + "\\";
                 if ((filepath + "\\").ToLowerInvariant().Contains(currentPath))
                 {
                     return true;
