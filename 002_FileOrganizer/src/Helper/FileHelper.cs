@@ -327,8 +327,9 @@ namespace FileOrganizer.Helper
             dialog.AlwaysAppendDefaultExtension = true;
             if (dialog.ShowDialog() == CommonFileDialogResult.Ok)
             {
-                return dialog.FileName;
+                path = dialog.FileName;
             }
+            dialog.Dispose();
             return path;
         }
 

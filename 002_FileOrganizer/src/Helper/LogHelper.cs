@@ -13,7 +13,7 @@ namespace FileOrganizer.Helper
         /// </summary>
         public static void LogError(string e)
         {
-            if (AbstractApplication.Log.Status == AbLogStatus.Enabled)
+            if (AbstractApplication.Log?.Status == AbLogStatus.Enabled)
             {
                 AbstractApplication.Log?.Error(e);
             }

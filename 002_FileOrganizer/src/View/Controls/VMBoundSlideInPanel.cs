@@ -104,7 +104,7 @@ namespace FileOrganizer.View.Controls
         #region PositionX
 
         public static readonly DependencyProperty PositionXProperty = DependencyProperty.RegisterAttached(
-            nameof(PositionXProperty),
+            "PositionX",
             typeof(int),
             typeof(VMBoundSlideInPanel));
 
@@ -123,7 +123,7 @@ namespace FileOrganizer.View.Controls
         #region PositionY
 
         public static readonly DependencyProperty PositionYProperty = DependencyProperty.RegisterAttached(
-            nameof(PositionYProperty),
+            "PositionY",
             typeof(int),
             typeof(VMBoundSlideInPanel));
 
@@ -347,7 +347,7 @@ namespace FileOrganizer.View.Controls
             }
 
             // For the same view, only the DataContext is refreshed and nothing animates.
-            if (Equals(nextElement, this._currentSlide))
+            if (nextElement != null && Equals(nextElement, this._currentSlide))
             {
                 nextElement.DataContext = this.ShowableViewModel;
                 return;

@@ -255,7 +255,8 @@ namespace FileOrganizer.View.Windows
                 SaveLocation();
             }
 
-            ShowContextMenu();
+            if (e.ChangedButton == MouseButton.Right)
+                ShowContextMenu();
         }
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)

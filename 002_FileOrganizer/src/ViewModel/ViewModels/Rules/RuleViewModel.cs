@@ -186,7 +186,7 @@ namespace FileOrganizer.ViewModel.ViewModels.Rules
         {
             get
             {
-                return true;
+                return _freeRule;
             }
             set
             {

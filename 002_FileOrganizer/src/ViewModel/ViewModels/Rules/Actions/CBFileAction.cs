@@ -201,8 +201,9 @@ namespace FileOrganizer.ViewModel.ViewModels.Rules.Actions
                     // credited as saved space.
                     if (newFileInfo.Exists)
                     {
+                        var targetLength = newFileInfo.Length;
                         newFileInfo.Delete();
-                        operation.BytesSaved += originalFile.Length;
+                        operation.BytesSaved += targetLength;
                     }
                     File.Copy(operation.Path, target);
                     operation.AddUndo(new UndoDeleteTarget(newFileInfo));

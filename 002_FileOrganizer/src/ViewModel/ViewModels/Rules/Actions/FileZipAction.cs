@@ -76,8 +76,8 @@ namespace FileOrganizer.ViewModel.ViewModels.Rules.Actions
                     var newfi = new FileInfo(target);
                     var newSize = newfi.Length;
 
-                    // Only the original size is credited. The zip's own size is not subtracted.
-                    operation.BytesSaved += fileInfoSource.Length;
+                    // The original size less the zip's own size is credited.
+                    operation.BytesSaved += fileInfoSource.Length - newSize;
                     // The original is backed up before deletion, and undo also removes the zip.
                     operation.UndoBackupInitialFile(operation.Path);
                     operation.AddUndo(new UndoDeleteTarget(newfi));

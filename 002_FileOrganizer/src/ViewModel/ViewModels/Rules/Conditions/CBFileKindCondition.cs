@@ -168,7 +168,7 @@ namespace FileOrganizer.ViewModel.ViewModels.Rules.Conditions
         /// </summary>
         public void Initialize(bool Free = true, bool enabledExtensions = true)
         {
-            _free = true;
+            _free = Free;
             ResetFileTypes();
         }
 

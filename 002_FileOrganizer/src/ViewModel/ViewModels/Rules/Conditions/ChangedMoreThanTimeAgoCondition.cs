@@ -89,8 +89,9 @@ namespace FileOrganizer.ViewModel.ViewModels.Rules.Conditions
                     return DateTime.UtcNow - info.LastWriteTimeUtc > TimeSpans[ConditionString];
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                AbstractApplication.Log?.Error(e);
             }
             // A missing file, an unknown label or any exception all give no match.
             return false;
