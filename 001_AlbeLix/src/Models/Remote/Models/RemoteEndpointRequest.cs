@@ -52,8 +52,8 @@ namespace AlbeLix.Models.Remote.Models
         }
 
         /// <summary>
-        /// Mixes route, token and the value table's reference hash with the multiplier 7, starting
-        /// from 13. A null or blank route or token is skipped.
+        /// Mixes the route and the value table's keys and values, as Equals compares them, with the
+        /// multiplier 7, starting from 13. A null or blank route is skipped.
         /// </summary>
         public override int GetHashCode()
         {
@@ -62,11 +62,8 @@ namespace AlbeLix.Models.Remote.Models
             if (!string.IsNullOrWhiteSpace(Route))
                 hash = (hash * 7) + Route.GetHashCode();
 
-            if (!string.IsNullOrWhiteSpace(AccessToken))
-                hash = (hash * 7) + AccessToken.GetHashCode();
-
             if (Values != null)
-                hash = (hash * 7) + Values.GetHashCode();
+                hash = (hash * 7) + Values.Aggregate(0, (sum, pair) => sum ^ pair.Key.GetHashCode() ^ (pair.Value?.GetHashCode() ?? 0));
 
             return hash;
         }
