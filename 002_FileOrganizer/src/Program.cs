@@ -12,12 +12,7 @@ namespace FileOrganizer
 			string path = Console.ReadLine();
 			// An invalid or missing path throws here; nothing catches it.
 			string[] filePaths = Directory.GetFiles(@path);
-			string workingfilepath = "";
-			string fileExtension = path;
-			string fileExtension2 = path;
 			string filePathDir = path;
-			string filePathDir2 = path;
-			int FilePathLength = 0;
 			int FilesMovedCounterNum = 0;
 			int FilesMovedMax = 0;
 			string[] filePathsMovingToBig = new string[filePaths.Length+1];
@@ -27,12 +22,8 @@ namespace FileOrganizer
 			string currentWorkingExtension = null;
 			List<string> failedPaths = new List<string>();
 
-			string[] specifickyExtensions = new string[20];
-
 			int ArrayNumForLarge = 0;
 			int ArrayNumForSmall = 0;
-			int ArrayNumForTemp = 0;
-			int TempExtensionCounter = 0;
 
 			FilesMovedMax = filePaths.Length;
 			Console.WriteLine(FilesMovedCounterNum.ToString() + "/" + FilesMovedMax.ToString());
@@ -48,12 +39,10 @@ namespace FileOrganizer
 			// empty.
 			while (filePaths[0] != "")
 			{
-				foreach (string files in filePaths)
+				foreach (string file in filePaths)
 				{
 					//go through all files enumerating through to find all there different extensions
-					FilePathLength = files.Length;
-					checkCurrentExtension = "";
-					checkCurrentExtension = Path.GetExtension(@files);
+					checkCurrentExtension = Path.GetExtension(@file);
 					if (currentWorkingExtension == null)
 					{
 						currentWorkingExtension = checkCurrentExtension;
@@ -61,19 +50,19 @@ namespace FileOrganizer
 					if (currentWorkingExtension == checkCurrentExtension)
 					{
 
-						filePathsMovingToBig[ArrayNumForLarge] = files;
+						filePathsMovingToBig[ArrayNumForLarge] = file;
 						ArrayNumForLarge++;
 
 					}
 					if (currentWorkingExtension != checkCurrentExtension)
 					{
-						filePathsMovingToSmall[ArrayNumForSmall] = files;
+						filePathsMovingToSmall[ArrayNumForSmall] = file;
 						ArrayNumForSmall++;
 					}
 				}
 
 				// For a ".txt" extension the target subfolder is "<path>\.txtFile".
-				filePathDir = filePathDir2 + Path.DirectorySeparatorChar + currentWorkingExtension + "File";
+				filePathDir = path + Path.DirectorySeparatorChar + currentWorkingExtension + "File";
 				if (!File.Exists(@filePathDir))
 				{
 					Directory.CreateDirectory(@filePathDir);
@@ -85,8 +74,6 @@ namespace FileOrganizer
 
 					for (int indexToKnow = 0; indexToKnow < filePathsMovingToBig.Length-1; indexToKnow++)
 					{
-						fileExtension2 = fileExtension + "\\" + filePathsMovingToBig[indexToKnow];
-
 						if (!string.IsNullOrEmpty(filePathsMovingToBig[indexToKnow]))
 						{
 							try
@@ -113,14 +100,14 @@ namespace FileOrganizer
 								Console.WriteLine(FilesMovedCounterNum.ToString() + "/" + FilesMovedMax.ToString());
 								// The target is rebuilt after each move because the file name was
 								// appended to filePathDir just above.
-								filePathDir = filePathDir2 + Path.DirectorySeparatorChar + currentWorkingExtension + "File";
+								filePathDir = path + Path.DirectorySeparatorChar + currentWorkingExtension + "File";
 								filePathsMovingToBig[indexToKnow] = null;
 							}
 							catch
 							{
 								// A failed move is skipped; the file stays in place, is left out of
 								// the next listings and is named at the end.
-								filePathDir = filePathDir2 + Path.DirectorySeparatorChar + currentWorkingExtension + "File";
+								filePathDir = path + Path.DirectorySeparatorChar + currentWorkingExtension + "File";
 								failedPaths.Add(filePathsMovingToBig[indexToKnow]);
 								filePathsMovingToBig[indexToKnow] = null;
 							}
