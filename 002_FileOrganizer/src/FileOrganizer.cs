@@ -458,23 +458,23 @@ namespace FileOrganizer
         static void AddEmptyFolderCandidates(HashSet<string> candidates, string newPath)
         {
             if (String.IsNullOrEmpty(newPath)) return;
-            var yearKey = Path.GetDirectoryName(newPath);
-            if (IsBlockedCandidate(yearKey)) return;
-            var year = Path.GetDirectoryName(yearKey);
-            if (IsBlockedCandidate(year)) return;
-            if (IsYearFolderName(Path.GetFileName(year)))
+            var parent = Path.GetDirectoryName(newPath);
+            if (IsBlockedCandidate(parent)) return;
+            var grandparent = Path.GetDirectoryName(parent);
+            if (IsBlockedCandidate(grandparent)) return;
+            if (IsYearFolderName(Path.GetFileName(grandparent)))
             {
-                candidates.Add(yearKey);
-                candidates.Add(year);
+                candidates.Add(parent);
+                candidates.Add(grandparent);
                 return;
             }
-            var bucket = Path.GetDirectoryName(year);
-            if (IsBlockedCandidate(bucket)) return;
-            if (IsYearFolderName(Path.GetFileName(bucket)))
+            var greatGrandparent = Path.GetDirectoryName(grandparent);
+            if (IsBlockedCandidate(greatGrandparent)) return;
+            if (IsYearFolderName(Path.GetFileName(greatGrandparent)))
             {
-                candidates.Add(yearKey);
-                candidates.Add(year);
-                candidates.Add(bucket);
+                candidates.Add(parent);
+                candidates.Add(grandparent);
+                candidates.Add(greatGrandparent);
             }
         }
 
@@ -490,7 +490,7 @@ namespace FileOrganizer
         static bool IsYearFolderName(string name)
         {
             // The unknown-date name is tested first, so a null name only reaches the length check.
-            if (Paths.Comparer.Equals(name, "날짜 모름")) return true;
+            if (Paths.Comparer.Equals(name, Planner.UnknownYearLabel)) return true;
             if (name == null || name.Length != 4) return false;
             for (int i = 0; i < 4; i++) if (name[i] < '0' || name[i] > '9') return false;
             return true;
@@ -580,8 +580,7 @@ namespace FileOrganizer
         /// <summary>
         /// The start row is written before any change to disk, and exactly one closing row follows
         /// it, the order ReadMoves enforces. A reason found by the first Inspect, or an error it
-        /// throws, is recorded without any log row. failure marks an outcome as skipped rather than
-        /// failed.
+        /// throws, is recorded without any log row.
         /// </summary>
         static void MoveOne(AppFiles.Record r, bool undo, bool includeChanged, RunResult result, AppFiles.Journal journal)
         {
@@ -590,12 +589,12 @@ namespace FileOrganizer
             catch (Exception e) { if (!Scanner.Expected(e)) throw; result.Failed.Add(new SkippedItem(r.Source, Scanner.Error(e))); return; }
             if (reason != null) { result.Skipped.Add(new SkippedItem(r.Source, reason)); return; }
             journal.Write(r, "시작", "", "");
-            bool failure = false, moveStarted = false;
+            bool skipped = false, moveStarted = false;
             string movedNote = "";
             // With includeChanged these take the file's current size and ticks, so
             // ResolveAfterMoveError compares against the file as it was moved. The log rows keep
             // the recorded values, which ReadMoves needs to pair them.
-            long grownSize = r.Size, grownTicks = r.Ticks;
+            long expectedSize = r.Size, expectedTicks = r.Ticks;
             try
             {
                 Directory.CreateDirectory(Paths.IO(Path.GetDirectoryName(r.Target)));
@@ -608,28 +607,28 @@ namespace FileOrganizer
                     if (includeChanged)
                     {
                         var now = new FileInfo(Paths.IO(r.Source));
-                        grownSize = now.Length;
-                        grownTicks = now.LastWriteTimeUtc.Ticks;
+                        expectedSize = now.Length;
+                        expectedTicks = now.LastWriteTimeUtc.Ticks;
                     }
                     moveStarted = true;
                     File.Move(Paths.IO(r.Source), Paths.IO(r.Target));
                 }
-                else failure = true;
+                else skipped = true;
             }
             catch (Exception e)
             {
                 if (!Scanner.Expected(e)) throw;
                 // An exception before File.Move, such as one from CreateDirectory, can only mean
                 // the move did not happen.
-                var state = moveStarted ? ResolveAfterMoveError(r.Source, r.Target, grownSize, grownTicks) : "failed";
+                var state = moveStarted ? ResolveAfterMoveError(r.Source, r.Target, expectedSize, expectedTicks) : "failed";
                 if (state == "moved") { reason = null; movedNote = "예외 뒤 이동 확인"; }
-                else if (state == "collision" && e is IOException) { failure = true; reason = Collision(undo); }
+                else if (state == "collision" && e is IOException) { skipped = true; reason = Collision(undo); }
                 else reason = Scanner.Error(e);
             }
             if (reason != null)
             {
-                (failure ? result.Skipped : result.Failed).Add(new SkippedItem(r.Source, reason));
-                journal.Write(r, "실패", failure ? "건너뜀" : "실패", reason);
+                (skipped ? result.Skipped : result.Failed).Add(new SkippedItem(r.Source, reason));
+                journal.Write(r, "실패", skipped ? "건너뜀" : "실패", reason);
                 return;
             }
             result.Moved++;

@@ -1315,7 +1315,7 @@ namespace FileOrganizer
             SetCellIfChanged(row.Cells[colDate.Index],
                 DisplayedDate(item, basis).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture));
             // A year of 0 stands for no usable date and is shown as "날짜 모름".
-            SetCellIfChanged(row.Cells[colYear.Index], item.Year == 0 ? "날짜 모름"
+            SetCellIfChanged(row.Cells[colYear.Index], item.Year == 0 ? Planner.UnknownYearLabel
                 : item.Year.ToString(CultureInfo.InvariantCulture));
             SetCellIfChanged(row.Cells[colCategory.Index], item.Category);
             SetCellIfChanged(row.Cells[colGroup.Index], item.Group ?? "");
@@ -1380,13 +1380,13 @@ namespace FileOrganizer
 
         /// <summary>
         /// Uses the planner's own date choice so the grid shows the date the plan used; the
-        /// conflict and missing flags are thrown away.
+        /// created and trusted flags are thrown away.
         /// </summary>
         private static DateTime DisplayedDate(PlanItem item, DateBasis basis)
         {
-            bool conflict;
-            bool missing;
-            return Planner.SelectDate(item, basis, out conflict, out missing);
+            bool isCreated;
+            bool isTrusted;
+            return Planner.SelectDate(item, basis, out isCreated, out isTrusted);
         }
 
         /// <summary>
