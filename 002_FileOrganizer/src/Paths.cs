@@ -32,9 +32,8 @@ namespace FileOrganizer {
         internal static bool IsReserved(string name) {
             // Only the part before the first dot counts, with trailing spaces dropped, so com1.txt
             // and aux .log are both reserved; superscript digits after COM or LPT count too.
-            var dot = name.Split('.')[0];
-            string b = dot.TrimEnd(' ').ToUpperInvariant();
-            return b == "CON" || b == "AUX" || b == "PRN" || b == "NUL" || Regex.IsMatch(b, @"^(COM|LPT)[1-9¹²³]$");
+            string stem = name.Split('.')[0].TrimEnd(' ').ToUpperInvariant();
+            return stem == "CON" || stem == "AUX" || stem == "PRN" || stem == "NUL" || Regex.IsMatch(stem, @"^(COM|LPT)[1-9¹²³]$");
         }
 
         internal static string IO(string full) {

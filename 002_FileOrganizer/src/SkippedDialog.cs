@@ -35,7 +35,7 @@ public sealed class SkippedDialog : Form {
         close.Text = "닫기";
         // Setting DialogResult closes the form when it is shown with ShowDialog.
         close.DialogResult = DialogResult.OK;
-        close.MinimumSize = new System.Drawing.Size(92, 30);
+        close.MinimumSize = new Size(92, 30);
         close.Anchor = AnchorStyles.Right;
         close.Margin = new Padding(0, 10, 0, 0);
         panel.Controls.Add(close, 0, 2);
