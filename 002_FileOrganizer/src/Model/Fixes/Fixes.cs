@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using FileOrganizer.Helper;
+using FileOrganizer.Model.Enums;
 using FileOrganizer.ViewModel.ViewModels;
 using FileOrganizer.ViewModel.ViewModels.Rules;
 using FileOrganizer.ViewModel.ViewModels.Rules.Actions;
@@ -18,7 +19,7 @@ namespace FileOrganizer.Model.Fixes
             }
             if (version <= 2.4)
             {
-                FixExtension2(vm);
+                ClearNewAndIgnoredExtensions(vm);
                 FixOnlyFromDesktopShortcuts(vm);
             }
             vm.SaveState();
@@ -46,7 +47,7 @@ namespace FileOrganizer.Model.Fixes
             }
         }
 
-        private static void FixExtension2(MainWindowViewModel vm)
+        private static void ClearNewAndIgnoredExtensions(MainWindowViewModel vm)
         {
             if (vm.FixesApplied.Contains("SaveFixNewExtensions"))
             {
@@ -70,7 +71,7 @@ namespace FileOrganizer.Model.Fixes
                     if (condition is CBFileKindCondition)
                     {
                         var con = condition as CBFileKindCondition;
-                        if (con.SelectedIndex == 4)
+                        if (con.SelectedIndex == (int) FileKind.Misc)
                         {
                             conditionsToRemove.Add(con);
                         }
@@ -92,9 +93,9 @@ namespace FileOrganizer.Model.Fixes
 
             }
 
-            foreach (var newCategore in FileExtensionHelper.MISCS)
+            foreach (var extension in FileExtensionHelper.MISCS)
             {
-                vm.Extensions.NewExtensions.Add(new FileExtensionViewModel(newCategore));
+                vm.Extensions.NewExtensions.Add(new FileExtensionViewModel(extension));
             }
 
             vm.SaveState();
@@ -117,19 +118,19 @@ namespace FileOrganizer.Model.Fixes
                         switch (rule.Icon)
                         {
                             case IconType.Document:
-                                con.SelectedIndex = 0;
+                                con.SelectedIndex = (int) FileKind.Document;
                                 break;
                             case IconType.Image:
-                                con.SelectedIndex = 1;
+                                con.SelectedIndex = (int) FileKind.Image;
                                 break;
                             case IconType.Music:
-                                con.SelectedIndex = 2;
+                                con.SelectedIndex = (int) FileKind.Audio;
                                 break;
                             case IconType.Video:
-                                con.SelectedIndex = 3;
+                                con.SelectedIndex = (int) FileKind.Video;
                                 break;
                             case IconType.Misc:
-                                con.SelectedIndex = 4;
+                                con.SelectedIndex = (int) FileKind.Misc;
                                 break;
                         }
                         con.ResetFileTypes();

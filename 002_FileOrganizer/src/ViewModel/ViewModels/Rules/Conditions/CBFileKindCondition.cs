@@ -182,7 +182,7 @@ namespace FileOrganizer.ViewModel.ViewModels.Rules.Conditions
                 return VMContainer.Get<MainWindowViewModel>() == null
                     ? FileOrganizer.Helper.FileExtensionHelper.DOCUMENTS.ToList()
                     : VMContainer.Get<MainWindowViewModel>().Extensions.DocumentExtensions;
-            case (int) FileKind.Picture:
+            case (int) FileKind.Image:
                 return VMContainer.Get<MainWindowViewModel>() == null
                     ? FileOrganizer.Helper.FileExtensionHelper.IMAGES.ToList()
                     : VMContainer.Get<MainWindowViewModel>().Extensions.ImageExtensions;
