@@ -9,15 +9,15 @@ namespace AlbeLix.Collections
         ///     WPF control's dispatcher invocation - that will invoke if
         ///     current thread doesn't match target thread
         /// </summary>
-        public static void InvokeIfRequired(this Dispatcher disp, Action dotIt, DispatcherPriority priority)
+        public static void InvokeIfRequired(this Dispatcher disp, Action action, DispatcherPriority priority)
         {
             // Runs the action directly when already on the dispatcher's thread; otherwise it
             // blocks until the dispatcher has run it at the given priority.
             if (disp.Thread != System.Threading.Thread.CurrentThread)
             {
-                object obj = disp.Invoke(priority, dotIt);
+                disp.Invoke(priority, action);
             } else
-                dotIt();
+                action();
         }
     }
 }

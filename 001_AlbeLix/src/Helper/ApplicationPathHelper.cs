@@ -227,10 +227,9 @@ namespace AlbeLix.Helper
             {
                 using (var localMachine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
                 {
-                    using (var sk1 = localMachine.OpenSubKey(UninstallKeyBase, writable))
+                    using (var uninstallKey = localMachine.OpenSubKey(UninstallKeyBase, writable))
                     {
-                        var sk2 = sk1?.OpenSubKey(subKey, writable);
-                        return sk2;
+                        return uninstallKey?.OpenSubKey(subKey, writable);
                     }
                 }
             }

@@ -114,13 +114,13 @@ namespace FileOrganizer.Helper
                         {
                             // -1 means the brackets hold no integer, so "a (x)" becomes "a (x)
                             // (2)" instead of being incremented.
-                            int number2 = GetLastNumberInBracketsFromString(pureFileName);
-                            if (number2 == -1)
+                            int lastNumber = GetLastNumberInBracketsFromString(pureFileName);
+                            if (lastNumber == -1)
                             {
                                 pureFileName = pureFileName + " (2)";
                                 return FileCopiedFileName(pureFileName + extension, existingStrings);
                             }
-                            number = number2 + 1;
+                            number = lastNumber + 1;
                             // Keeps the text before the last '(' and writes the next number, e.g.
                             // "a (2)" becomes "a (3)".
                             pureFileName = pureFileName.Remove(name.LastIndexOf('(')) + "(" + number.ToString() + ")";

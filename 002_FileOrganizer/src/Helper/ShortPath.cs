@@ -14,23 +14,23 @@ namespace FileOrganizer.Helper
         /// </summary>
         public static bool IsValidPath(string path, bool allowRelativePaths = false)
         {
-            bool flag = true;
+            bool valid = true;
 
             try
             {
                 Path.GetFullPath(path);
 
                 if (allowRelativePaths)
-                    flag = true;
+                    valid = true;
                 else
-                    flag = !String.IsNullOrEmpty(Path.GetPathRoot(path).Trim(new char[] { '\\', '/' }));
+                    valid = !String.IsNullOrEmpty(Path.GetPathRoot(path).Trim(new char[] { '\\', '/' }));
             }
             catch (Exception)
             {
-                flag = false;
+                valid = false;
             }
 
-            return flag;
+            return valid;
         }
 
         /// <summary>

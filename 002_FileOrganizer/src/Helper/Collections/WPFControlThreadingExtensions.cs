@@ -11,12 +11,12 @@ namespace FileOrganizer.Helper.Collections
     /// Runs the action directly on the dispatcher's own thread. Otherwise it blocks until the
     /// dispatcher has run it.
     /// </summary>
-    public static void InvokeIfRequired(this Dispatcher disp, Action dotIt, DispatcherPriority priority)
+    public static void InvokeIfRequired(this Dispatcher disp, Action action, DispatcherPriority priority)
     {
       if (disp.Thread != System.Threading.Thread.CurrentThread)
-        disp.Invoke(priority, dotIt);
+        disp.Invoke(priority, action);
       else
-        dotIt();
+        action();
     }
   }
 }

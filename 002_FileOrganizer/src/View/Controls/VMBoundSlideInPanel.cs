@@ -113,7 +113,7 @@ namespace FileOrganizer.View.Controls
             element.SetValue(PositionXProperty, value);
         }
 
-        public static int GetPostionX(UIElement element)
+        public static int GetPositionX(UIElement element)
         {
             return (int) element.GetValue(PositionXProperty);
         }

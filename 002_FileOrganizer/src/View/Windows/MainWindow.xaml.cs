@@ -27,14 +27,14 @@ namespace FileOrganizer.View.Windows
             VMContainer.RegisterForChanges<MainViewModel>(ViewModelChanged);
         }
 
-        private void ViewModelChanged(ViewModelEventEnum arg1, object arg2)
+        private void ViewModelChanged(ViewModelEventEnum eventType, object viewModel)
         {
-            if (arg1 != ViewModelEventEnum.ViewModelContructed)
+            if (eventType != ViewModelEventEnum.ViewModelContructed)
             {
                 return;
             }
 
-            DataContext = arg2;
+            DataContext = viewModel;
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
