@@ -19,7 +19,7 @@ namespace FileOrganizer.Model.Fixes
             }
             if (version <= 2.4)
             {
-                ClearNewAndIgnoredExtensions(vm);
+                FixNewExtensions(vm);
                 FixOnlyFromDesktopShortcuts(vm);
             }
             vm.SaveState();
@@ -47,7 +47,7 @@ namespace FileOrganizer.Model.Fixes
             }
         }
 
-        private static void ClearNewAndIgnoredExtensions(MainWindowViewModel vm)
+        private static void FixNewExtensions(MainWindowViewModel vm)
         {
             if (vm.FixesApplied.Contains("SaveFixNewExtensions"))
             {
